@@ -23,13 +23,21 @@ class DownloadThread {
 				baseDir += Path.DirectorySeparatorChar;
 			}
 			String target = Path.GetFullPath(Path.Combine(baseDir, filename));
-			if(!target.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase)) {
+			if(!target.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase) || target.EndsWith(Path.DirectorySeparatorChar.ToString())) {
 				Console.WriteLine("Ignoring " + url);
 				continue;
 			}
 
 			WebRequest wr = WebRequest.Create(url);
-			WebResponse response = wr.GetResponse();
+			WebResponse response;
+			try {
+				response = wr.GetResponse();
+			}
+			catch(WebException e) {
+				Console.WriteLine("Failed " + url + ": " + e.Message);
+				Environment.ExitCode = 1;
+				continue;
+			}
 			Stream from = new BufferedStream(response.GetResponseStream(), 16 * 1024);
 			Stream to = new BufferedStream(File.Create(filename + ".tmp"), 16 * 1024);
 
@@ -39,7 +47,7 @@ class DownloadThread {
 			}
 			from.Close();
 			to.Close();
-			File.Move(filename + ".tmp", filename);
+			File.Move(filename + ".tmp", filename, true);
 			Console.WriteLine("Saved " + filename);
 		}
 	}

@@ -14,7 +14,7 @@ public class DownloadTests : IDisposable {
 	private String prefix;
 	private String dir = Directory.CreateTempSubdirectory().FullName;
 
-	// serves every path with the bytes "served <path>"
+	// serves every path with the bytes "served <path>", and /missing as not found
 	public DownloadTests() {
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
@@ -25,6 +25,7 @@ public class DownloadTests : IDisposable {
 		Task.Run(() => {
 			while(server.IsListening) {
 				HttpListenerContext c = server.GetContext();
+				if(c.Request.RawUrl == "/missing") c.Response.StatusCode = 404;
 				byte[] body = Encoding.UTF8.GetBytes("served " + c.Request.RawUrl);
 				c.Response.OutputStream.Write(body, 0, body.Length);
 				c.Response.Close();
@@ -70,6 +71,10 @@ public class DownloadTests : IDisposable {
 		Assert.Contains("Saved b.txt", output);
 		Assert.Equal("served /a%20x.txt", File.ReadAllText(Path.Combine(dir, "a x.txt")));
 		Assert.Equal("served /b.txt", File.ReadAllText(Path.Combine(dir, "b.txt")));
+		// a failed URL is reported and the thread goes on; an existing file is replaced
+		Assert.Equal(1, Run(dir, out output, "-t=1", prefix + "missing", prefix + "b.txt"));
+		Assert.Contains("Failed " + prefix + "missing", output);
+		Assert.Contains("Saved b.txt", output);
 	}
 
 	[Fact]
@@ -83,8 +88,9 @@ public class DownloadTests : IDisposable {
 	public void NameOutsideFolderIsIgnored() {
 		String work = Directory.CreateDirectory(Path.Combine(dir, "work")).FullName;
 		String output;
-		Assert.Equal(0, Run(work, out output, prefix + "..%2Fx.txt"));
+		Assert.Equal(0, Run(work, out output, prefix + "..%2Fx.txt", prefix));
 		Assert.Contains("Ignoring " + prefix + "..%2Fx.txt", output);
+		Assert.Contains("Ignoring " + prefix + Environment.NewLine, output);
 		Assert.False(File.Exists(Path.Combine(dir, "x.txt")));
 	}
 
