@@ -21,5 +21,5 @@ class Util {
 		result.Append(s.Substring(i));
 		return result.ToString();
 	}
-	}
+}
 }
